@@ -2,6 +2,8 @@ using MelonLoader;
 using UnityEngine;
 using UnityEngine.XR;
 
+[assembly: MelonInfo(typeof(UltimateTelekinesis2.UltimateTelekinesisMod), "UltimateTelekinesis2", "2.0.0", "")]
+
 namespace UltimateTelekinesis2
 {
     public sealed class UltimateTelekinesisMod : MelonMod
