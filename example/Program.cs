@@ -22,7 +22,7 @@ string line;
 while ((line = Console.ReadLine()) != null)
 {
     string[] words = line.Split(' ');
-    float[] numbers = words.Select(word => float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out float number) ? number : 0).ToArray();
+    float[] numbers = words.Select(word => float.TryParse(word, CultureInfo.InvariantCulture, out float number) ? number : 0).ToArray();
     switch (words[0])
     {
         case "camera":

@@ -26,7 +26,7 @@ namespace UnityEngine
             return length > maxLength ? vector * (maxLength / length) : vector;
         }
 
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
 
         public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2}, {z:F2})");
     }
@@ -87,7 +87,6 @@ namespace UnityEngine
 
         // host
         public Vector3 position;
-        public float radius = 0.5f;
 
         public Vector3 worldCenterOfMass => position;
     }
@@ -118,7 +117,7 @@ namespace UnityEngine
             {
                 Vector3 offset = origin - body.position;
                 float along = Vector3.Dot(offset, direction);
-                float reach = body.radius + radius;
+                float reach = 0.5f + radius;
                 float discriminant = along * along - Vector3.Dot(offset, offset) + reach * reach;
                 float distance = -along - (float)Math.Sqrt(discriminant);
                 if (discriminant >= 0 && distance >= 0 && distance <= nearest)

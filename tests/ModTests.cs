@@ -33,7 +33,7 @@ namespace UltimateTelekinesis2.Tests
         [Fact]
         public void ControllerWarnsOnceUntilPluggedIn()
         {
-            string output = Run("camera 10 0 0\nbody Crate 10 1 -5\nrun 3 0.01\n" + Hand + Grab);
+            string output = Run("run 3 0.01\n" + Scene + Grab);
             Assert.Single(Regex.Matches(output, "controller not detected"));
             Assert.Contains("Grabbed: Crate", output);
         }
