@@ -27,7 +27,8 @@ while ((line = Console.ReadLine()) != null)
     {
         case "camera":
             Camera.main = new Camera();
-            Camera.main.transform.parent = new Transform { position = new Vector3(numbers[1], numbers[2], numbers[3]) };
+            Camera.main.transform.position = new Vector3(numbers[1], numbers[2], numbers[3]);
+            Camera.main.transform.parent = words.Contains("root") ? null : new Transform { position = Camera.main.transform.position };
             break;
         case "hand":
             InputDevices.pluggedIn[XRNode.RightHand] = hand;

@@ -118,18 +118,15 @@ namespace UltimateTelekinesis2
             }
 
             // Hand poses come in tracking space; the head camera's parent is taken as that space,
-            // falling back to the camera itself when it has no parent.
-            Transform trackingSpace = _cameraTransform != null && _cameraTransform.parent != null
-                ? _cameraTransform.parent
-                : _cameraTransform;
-
-            if (trackingSpace == null)
+            // and a camera with no parent is tracked in the world itself.
+            if (_cameraTransform == null)
             {
                 return false;
             }
 
-            worldPosition = trackingSpace.TransformPoint(localPosition);
-            worldRotation = trackingSpace.rotation * localRotation;
+            Transform trackingSpace = _cameraTransform.parent;
+            worldPosition = trackingSpace != null ? trackingSpace.TransformPoint(localPosition) : localPosition;
+            worldRotation = trackingSpace != null ? trackingSpace.rotation * localRotation : localRotation;
             return true;
         }
 

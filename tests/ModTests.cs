@@ -38,10 +38,12 @@ namespace UltimateTelekinesis2.Tests
             Assert.Contains("Grabbed: Crate", output);
         }
 
-        [Fact]
-        public void GrabTurnsGravityOff()
+        [Theory]
+        [InlineData(Scene)]
+        [InlineData("camera 10 0 0 root\n" + Hand + "body Crate 0 1 -5")]
+        public void GrabTurnsGravityOff(string scene)
         {
-            string output = Run(Scene + Grab);
+            string output = Run(scene + Grab);
             Assert.Contains("Grabbed: Crate", output);
             Assert.Contains("gravity off", output);
         }
